@@ -1,0 +1,25 @@
+using AlbeLix.ViewModels;
+using FindMyFiles.Annotations;
+
+namespace FindMyFiles.Model.FilterTypes
+{
+    public class DriveFilter : BaseViewModel
+    {
+        public string Name;
+        public string Type;
+
+        public DriveFilter(string name, string type)
+        {
+            Name = name;
+            Type = type;
+        }
+
+        /// <summary>
+        /// toString method
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

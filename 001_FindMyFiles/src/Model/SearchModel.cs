@@ -1,0 +1,9 @@
+namespace FindMyFiles.Model
+{
+    /// <summary>
+    /// Has no members, so it holds no search state.
+    /// </summary>
+    public class SearchModel
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace FindMyFiles.View.Controls.UserControls
+{
+    public partial class SearchSpecificTypeUserControl
+    {
+        public SearchSpecificTypeUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
