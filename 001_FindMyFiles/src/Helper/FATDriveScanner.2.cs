@@ -2,7 +2,7 @@ using NorlaVex.FileSystemScanner;
 using NorlaVex.Interface;
 using FindMyFiles.Model.Indexer;
 using FindMyFiles.Model.SQLite;
-using CyreZa.Linq;
+using OpenAbExtension.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using NorlaVex.FileSystemScanner;
 using FindMyFiles.Properties;
-using CyreZa.Linq;
+using OpenAbExtension.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

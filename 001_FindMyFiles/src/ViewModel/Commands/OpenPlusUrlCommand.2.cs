@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 using MinoDor;
 using MinoDor.Helper;
-using AlbeLix.Helper;
+using AbCommons.Helper;
 
 namespace FindMyFiles.ViewModel.Commands
 {

@@ -1,11 +1,11 @@
-using AlbeLix.Commands;
+using AbCommons.Commands;
 using FindMyFiles.Helper;
 using FindMyFiles.Model;
 using FindMyFiles.Model.FileTypes;
 using FindMyFiles.Model.FilterTypes;
 using FindMyFiles.Model.Indexer;
-using CyreZa.Linq;
-using CyreZa.Sys.IO;
+using OpenAbExtension.Linq;
+using OpenAbExtension.Sys.IO;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
