@@ -219,8 +219,13 @@ namespace OpenAbExtension.GUI.Performance
 {
     public static class UIPerformance
     {
-        /// <summary>Lets the current thread's dispatcher, if it has one, work off its pending input and rendering.</summary>
-        public static void UICatchUp() => Dispatcher.FromThread(Thread.CurrentThread)?.Invoke(DispatcherPriority.Background, new Action(() => { }));
+        /// <summary>On a UI thread, lets its dispatcher work off its pending input and rendering.</summary>
+        public static void UICatchUp()
+        {
+            if (SynchronizationContext.Current?.GetType().Name == "DispatcherSynchronizationContext") CatchUpDispatcher();
+        }
+
+        private static void CatchUpDispatcher() => Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
     }
 }
 
