@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using NorlaVex.Converter;
 using NorlaVex.FileSystemScanner;
+using NtfsOffsets = NorlaVex.FileSystemScanner.NtfsOffsets;
 using NorlaVex.Helper;
 using NorlaVex.Reader;
 using ZetaLongPaths;
@@ -332,8 +333,9 @@ namespace NorlaVex
         private bool IsScanable(string drive)
         {
             // Reading the raw volume needs an NTFS format and backup and restore privileges. If
-            // either is missing the scan returns an empty result instead of throwing.
-            if (IsNtfs(drive) && Privileges.HasBackupAndRestorePrivileges)
+            // either is missing the scan returns an empty result instead of throwing. An existing
+            // file is taken as an NTFS image, which DiskReader reads without privileges.
+            if (File.Exists(drive) || IsNtfs(drive) && Privileges.HasBackupAndRestorePrivileges)
             {
                 return true;
             }
