@@ -34,6 +34,7 @@ namespace NorlaVex
             catch (Exception)
             {
                 // fallback
+                (_scanner as NtfsScanner)?.Dispose();
                 _scanner = new Win32ApiIndexer();
                 return _scanner.ScanEnumerable(drive);
             }
@@ -53,6 +54,7 @@ namespace NorlaVex
             catch (ArgumentException)
             {
                 // fallback
+                (_scanner as NtfsScanner)?.Dispose();
                 _scanner = new Win32ApiIndexer();
                 return _scanner.ScanAll(includeRemovable, includeNetworkDrives);
             }
@@ -69,6 +71,7 @@ namespace NorlaVex
             catch (Exception)
             {
                 // fallback
+                (_scanner as NtfsScanner)?.Dispose();
                 _scanner = new Win32ApiIndexer();
                 return _scanner.Scan(drive);
             }

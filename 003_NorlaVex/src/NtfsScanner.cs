@@ -162,7 +162,7 @@ namespace NorlaVex
                     {
                     }
                     ((FileEntryWithFragments)entry).Fragments =
-                        datarun.Select(p => new NtfsOffsets.OffsetAndLength(p.Place, (int)p.Length * BytesPerCluster)).ToList();
+                        datarun.Select(p => new NtfsOffsets.OffsetAndLength(p.Place, p.Length * BytesPerCluster)).ToList();
                 }
             }
             else
@@ -400,11 +400,12 @@ namespace NorlaVex
         public List<FileEntry> Scan(string drive, string pathFilter)
         {
             drive = NormaliseDrive(drive);
-            // The filter is made absolute before matching. For example "users" on drive "c"
-            // becomes "c:users".
-            pathFilter = pathFilter.StartsWith(drive + Path.VolumeSeparatorChar)
-                ? pathFilter
-                : drive + Path.VolumeSeparatorChar + pathFilter;
+            // The filter is made absolute with the drive letter as the built paths have it. For
+            // example "users", "\users" or "C:\users" on drive "c" become "c:\users".
+            pathFilter = pathFilter.StartsWith(drive[0] + ":", StringComparison.OrdinalIgnoreCase)
+                ? pathFilter.Substring(2)
+                : pathFilter;
+            pathFilter = drive[0] + ":\\" + pathFilter.TrimStart('\\');
 
             return Scan(drive).FindAll(entry => entry.FullPath.StartsWith(pathFilter));
         }
@@ -651,8 +652,10 @@ namespace NorlaVex
                 }
                 catch (Exception)
                 {
+                    // The entry keeps a null Path and is dropped below, as ScanEnumerable skips it.
                 }
             }
+            entries.RemoveAll(p => p.Path == null);
             GC.Collect();
         }
 

@@ -126,64 +126,69 @@ namespace NorlaVex.AlternativeScanner
             }
             else
             {
-                do
+                try
                 {
-                    // 0x10 is the directory attribute; everything without it is yielded as a file.
-                    if ((findData.dwFileAttributes & (uint)0x10) != (uint)0x10) //not folder
+                    do
                     {
-                        _id++;
-                        yield return new FileEntry()
+                        // 0x10 is the directory attribute; everything without it is yielded as a file.
+                        if ((findData.dwFileAttributes & (uint)0x10) != (uint)0x10) //not folder
                         {
-                            Name = findData.cFileName,
-                            Path = directory,
-                            RealSize = ((long)(findData.nFileSizeHigh) << 32) + findData.nFileSizeLow,
-                            Id = (ulong)_id,
-                            FileType = 1,
-                            Attributes = (FileAttributes)findData.dwFileAttributes
-                        };
-                    }
-                    else
-                    {
-                        // "." and ".." are skipped to avoid looping on itself or its parent, and
-                        // reparse points (0x400) are skipped so links and junctions are not
-                        // followed.
-                        if (findData.cFileName != "." && findData.cFileName != ".." && (findData.dwFileAttributes & (uint)0x400) == 0 && (findData.dwFileAttributes & (uint)0x10) != 0) //not reparse and folder
-                        {
-                            ulong fileSize = 0;
                             _id++;
-                            var entry = new FileEntry()
+                            yield return new FileEntry()
                             {
                                 Name = findData.cFileName,
                                 Path = directory,
-                                RealSize = (long)fileSize,
+                                RealSize = ((long)(findData.nFileSizeHigh) << 32) + findData.nFileSizeLow,
                                 Id = (ulong)_id,
-                                FileType = 2,
+                                FileType = 1,
                                 Attributes = (FileAttributes)findData.dwFileAttributes
                             };
-
-                            // Recursion runs depth first and lazily, so a folder's handle stays
-                            // open while its subtree is read.
-                            var subFiles = FindAllFilesInInternal(Path.Combine(directory, findData.cFileName) + Path.DirectorySeparatorChar);
-                            foreach (var subFile in subFiles)
-                            {
-                                // Only direct children still have ParentId 0; deeper entries were
-                                // already given their own folder's id further down.
-                                if (subFile.ParentId == 0)
-                                {
-                                    subFile.ParentId = entry.Id;
-                                }
-                                yield return subFile;
-                            }
-
-                            // A folder is yielded after its contents, so its children appear
-                            // before it.
-                            yield return entry;
                         }
-                    }
-                } while (FindNextFile(findHandle, out findData));
-                // Reached only if the enumeration is read to the end; a caller that stops early
-                // skips this call.
-                FindClose(findHandle);
+                        else
+                        {
+                            // "." and ".." are skipped to avoid looping on itself or its parent, and
+                            // reparse points (0x400) are skipped so links and junctions are not
+                            // followed.
+                            if (findData.cFileName != "." && findData.cFileName != ".." && (findData.dwFileAttributes & (uint)0x400) == 0 && (findData.dwFileAttributes & (uint)0x10) != 0) //not reparse and folder
+                            {
+                                ulong fileSize = 0;
+                                _id++;
+                                var entry = new FileEntry()
+                                {
+                                    Name = findData.cFileName,
+                                    Path = directory,
+                                    RealSize = (long)fileSize,
+                                    Id = (ulong)_id,
+                                    FileType = 2,
+                                    Attributes = (FileAttributes)findData.dwFileAttributes
+                                };
+
+                                // Recursion runs depth first and lazily, so a folder's handle stays
+                                // open while its subtree is read.
+                                var subFiles = FindAllFilesInInternal(Path.Combine(directory, findData.cFileName) + Path.DirectorySeparatorChar);
+                                foreach (var subFile in subFiles)
+                                {
+                                    // Only direct children still have ParentId 0; deeper entries were
+                                    // already given their own folder's id further down.
+                                    if (subFile.ParentId == 0)
+                                    {
+                                        subFile.ParentId = entry.Id;
+                                    }
+                                    yield return subFile;
+                                }
+
+                                // A folder is yielded after its contents, so its children appear
+                                // before it.
+                                yield return entry;
+                            }
+                        }
+                    } while (FindNextFile(findHandle, out findData));
+                }
+                finally
+                {
+                    // Runs also when a caller stops the enumeration early or an exception leaves it.
+                    FindClose(findHandle);
+                }
             }
         }
         public bool CanRunOnDrive(string drive)

@@ -48,7 +48,7 @@ namespace NorlaVex.Converter
         {
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-            return dt.AddSeconds(0);
+            return dt.AddSeconds(fileTime);
         }
 
         /// <summary>

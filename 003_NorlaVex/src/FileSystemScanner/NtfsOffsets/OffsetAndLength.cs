@@ -6,14 +6,14 @@ namespace NorlaVex.FileSystemScanner.NtfsOffsets
     /// </summary>
     public struct OffsetAndLength
     {
-        public OffsetAndLength(long offset, int length)
+        public OffsetAndLength(long offset, long length)
         {
             Offset = offset;
             Length = length;
         }
 
         public long Offset { get; set; }
-        public int Length { get; set; }
+        public long Length { get; set; }
 
         /// <summary>
         /// Converting keeps the offset and drops the length, so "offset + n" yields a plain int.
