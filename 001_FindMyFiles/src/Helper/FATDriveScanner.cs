@@ -42,7 +42,8 @@ namespace FindMyFiles.Helper
                         LastAccessTime = info.LastAccessTime,
                         Attributes = info.Attributes,
                         RealSize = info.Length,
-                        AllocatedSize = info.Length
+                        AllocatedSize = info.Length,
+                        FileType = EntryType.Archive
                     };
                     ((zNTFS.MFTFile)entry).Name = info.Name;
                     results.Add(entry);

@@ -13,15 +13,13 @@ using System.Windows.Input;
 
 namespace FindMyFiles.Model
 {
-    public class AppSettings : BaseSettings
+    public partial class AppSettings : BaseSettings
     {
         /// <summary>
         /// Ctrl+Alt+F is the default until a loaded or assigned value replaces it.
         /// </summary>
         private Hotkey _hotkey = new Hotkey(Key.F, ModifierKeys.Alt | ModifierKeys.Control);
         public bool StartOnWindowsBoot { get; set; } = true;
-
-        public ObservableCollection<object> DrivesToIndex { get; internal set; } = new ObservableCollection<object>();
 
         /// <summary>
         /// DateTime.Now keeps the time of day as well as the date of construction.
@@ -46,10 +44,5 @@ namespace FindMyFiles.Model
         /// Has no initialiser, so it is null unless it is set or loaded.
         /// </summary>
         public List<FilterSettings> FilterSettingList { get; set; }
-
-        public static AppSettings Load(string filePath)
-        {
-            return BaseSettings.Load<AppSettings>(filePath);
-        }
     }
 }

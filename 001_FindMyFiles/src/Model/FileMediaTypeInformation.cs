@@ -130,23 +130,17 @@ namespace FindMyFiles.Model
              {
                  new FileMediaTypeInformation
                  {
-                     // List order decides ownership in Informations. Documents comes before
-                     // Spreadsheets, so .xls, .xlsx, .csv and .ods resolve to Documents there.
-                     // Only .xlsm and .pmdx resolve to Spreadsheets, even though Spreadsheets
-                     // lists all six.
+                     // List order decides ownership in Informations, so an extension that
+                     // belongs to Spreadsheets is listed there only.
                      MediaType = FileMediaType.Documents,
                      Extensions = new List<string>
                      {
                          ".doc",
                          ".docx",
                          ".txt",
-                         ".xls",
-                         ".xlsx",
                          ".xltx",
-                         ".ods",
                          ".ots",
                          ".xlt",
-                         ".csv",
                          ".pps",
                          ".ppt",
                          ".pptx",

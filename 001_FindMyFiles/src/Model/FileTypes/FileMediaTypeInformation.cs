@@ -1,6 +1,7 @@
 namespace FindMyFiles.Model.FileTypes
 {
     using System;
+    using FindMyFiles.Model.Enums;
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows;
@@ -44,7 +45,7 @@ namespace FindMyFiles.Model.FileTypes
                                                                                                                         ".odt",
                                                                                                                         ".docm",
                                                                                                                         ".lwp",
-                                                                                                                        "tmdx",
+                                                                                                                        ".tmdx",
                                                                                                                 },
                                                                                                         MediaType = FileMediaType.Documents,
                                                                                                         Color = (Brush) Application.Current.TryFindResource("Brush.Apps.Word"),

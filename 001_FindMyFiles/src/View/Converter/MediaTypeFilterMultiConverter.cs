@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Data;
 using FindMyFiles;
 using FindMyFiles.Model;
-using FindMyFiles.Model.FileTypes;
+using FindMyFiles.Model.Enums;
 
 namespace FindMyFiles.View.Converter
 {

@@ -1,4 +1,4 @@
-using FindMyFiles.Model.FileTypes;
+using FindMyFiles.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -18,7 +18,7 @@ using FindMyFiles.ViewModel.ViewModels;
 
 namespace FindMyFiles.ViewModel.Commands
 {
-    public class SortColumnCommand : ICommand
+    public partial class SortColumnCommand : ICommand
     {
         public event EventHandler? CanExecuteChanged;
 

@@ -9,7 +9,7 @@ using System.Windows.Input;
 
 namespace FindMyFiles.ViewModel.Commands
 {
-    public class ToggleApplicationSizeCommand : ICommand
+    public partial class ToggleApplicationSizeCommand : ICommand
     {
         /// <summary>
         ///     Maximize/Restore Window
@@ -25,7 +25,5 @@ namespace FindMyFiles.ViewModel.Commands
         {
             return true;
         }
-
-        public event EventHandler? CanExecuteChanged;
     }
 }

@@ -41,12 +41,6 @@ namespace FindMyFiles.View.Controls.UserControls
         {
         }
 
-        private void RightClickListViewItemEventHandler(object sender, ContextMenuEventArgs e)
-        {
-            // Marking the opening event handled keeps the ListView's context menu from appearing.
-            e.Handled = true;
-        }
-
         private void DoubleClickListViewItemEventHandler(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;
@@ -88,6 +82,7 @@ namespace FindMyFiles.View.Controls.UserControls
 
         private void dragLeaveEventHandler(object sender, DragEventArgs e)
         {
+            if (((ListView)e.Source).SelectedItem == null) return;
             string? fullpath = ((FileEntry)((ListView)e.Source).SelectedItem).FullPath;
             string filedrop = DataFormats.FileDrop;
             string[] droplist = new[]
