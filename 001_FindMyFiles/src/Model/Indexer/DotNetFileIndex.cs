@@ -29,7 +29,7 @@ namespace FindMyFiles.Model.Indexer
     /// <summary>
     /// Better for Huge amounts of file entries.
     /// </summary>
-    public class DotNetFileIndex : IFileIndex, System.ComponentModel.INotifyPropertyChanged
+    public partial class DotNetFileIndex : IFileIndex, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>The complete file list.</summary>
         protected LinkedHashList<FileEntry> CompleteFileList { get; set; } = new LinkedHashList<FileEntry>(new FileEntryEqualityComparer());
@@ -389,6 +389,17 @@ namespace FindMyFiles.Model.Indexer
             lock (this._fileListLock)
             {
                 this.CompleteFileList.Remove(entry);
+            }
+        }
+
+        public void RemoveDrive(string driveName)
+        {
+            lock (this._fileListLock)
+            {
+                foreach (var entry in this.CompleteFileList.Where(p => p.FullPath.StartsWith(driveName)).ToList())
+                {
+                    this.CompleteFileList.Remove(entry);
+                }
             }
         }
 
