@@ -1,10 +1,12 @@
 // Stand-in for the maker's AbCommons library (also called AlbeLix): application information,
-// the settings file base class, path and URL helpers, the log, RelayCommand and BaseViewModel.
+// the settings file base class, path and URL helpers, the log, RelayCommand and BaseViewModel,
+// WindowHelper.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
 
@@ -95,6 +97,26 @@ namespace AbCommons.Helper
     public static class InternetHelper
     {
         public static void OpenUrl(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+    }
+
+    public static class WindowHelper
+    {
+        /// <summary>
+        /// Fits the window to content, the element it hosts, dropping any fixed size; with center,
+        /// the fitted window is then centred on the work area.
+        /// </summary>
+        public static void ResizeToContent(Window window, FrameworkElement content, bool center)
+        {
+            window.ClearValue(FrameworkElement.WidthProperty);
+            window.ClearValue(FrameworkElement.HeightProperty);
+            window.SizeToContent = SizeToContent.WidthAndHeight;
+            if (!center)
+                return;
+            window.UpdateLayout();
+            var area = SystemParameters.WorkArea;
+            window.Left = area.Left + (area.Width - window.ActualWidth) / 2;
+            window.Top = area.Top + (area.Height - window.ActualHeight) / 2;
+        }
     }
 }
 

@@ -6,6 +6,7 @@ using System.Globalization;
 using AbCommons.Helper;
 using AbCommons.Models;
 using MinoDor.Helper;
+using MinoDor.Model.Pricing.Remote.Enums;
 using AbLanguage;
 using AbLanguage.Model;
 

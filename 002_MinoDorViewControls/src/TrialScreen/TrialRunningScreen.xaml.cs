@@ -5,6 +5,7 @@ using System.ComponentModel;
 using AbCommons.Helper;
 using AbCommons.Models;
 using MinoDor.Helper;
+using MinoDor.Model.Pricing.Remote.Enums;
 using AbLanguage;
 using AbLanguage.Model;
 
