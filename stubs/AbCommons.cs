@@ -58,6 +58,27 @@ namespace AbCommons.Helper
 {
     using AbCommons.Models;
 
+    /// <summary>Bounds of the day, week, month and year that a moment lies in.</summary>
+    public static class DateTimeExtensions
+    {
+        public static DateTime StartOfDay(this DateTime date) => date.Date;
+        public static DateTime EndOfDay(this DateTime date) => date.Date.AddDays(1).AddTicks(-1);
+        public static DateTime StartOfWeek(this DateTime date) =>
+            date.Date.AddDays(-(((int)date.DayOfWeek - (int)System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 7) % 7));
+        public static DateTime EndOfWeek(this DateTime date) => date.StartOfWeek().AddDays(7).AddTicks(-1);
+        public static DateTime StartOfMonth(this DateTime date) => new DateTime(date.Year, date.Month, 1);
+        public static DateTime EndOfMonth(this DateTime date) => date.StartOfMonth().AddMonths(1).AddTicks(-1);
+        public static DateTime StartOfYear(this DateTime date) => new DateTime(date.Year, 1, 1);
+        public static DateTime EndOfYear(this DateTime date) => date.StartOfYear().AddYears(1).AddTicks(-1);
+    }
+
+    public static class AggregateExceptionHelper
+    {
+        /// <summary>The exceptions inside an AggregateException, nested aggregates flattened.</summary>
+        public static System.Collections.Generic.IEnumerable<Exception> GetInnerExceptions(this AggregateException exception) =>
+            exception.Flatten().InnerExceptions;
+    }
+
     public class Log
     {
         private readonly string _filePath;

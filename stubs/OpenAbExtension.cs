@@ -18,6 +18,10 @@ namespace OpenAbExtension.Linq
 {
     public static class EnumerableExtensions
     {
+        /// <summary>The first count items that match the predicate.</summary>
+        public static IEnumerable<T> Take<T>(this IEnumerable<T> source, Func<T, bool> predicate, int count) =>
+            source.Where(predicate).Take(count);
+
         public static List<T> ToList<T>(this IEnumerable<T> source, int capacity)
         {
             var list = new List<T>(capacity);
@@ -257,6 +261,20 @@ namespace OpenAbExtension.GUI.EventHandlers
         {
             if (e.LeftButton != MouseButtonState.Pressed || paths == null || paths.Length == 0) return;
             DragDrop.DoDragDrop((DependencyObject)sender, new DataObject(DataFormats.FileDrop, paths), DragDropEffects.Copy);
+        }
+    }
+}
+
+namespace OpenAbExtension.Performance
+{
+    /// <summary>Hands memory freed by a large index rebuild back to the system.</summary>
+    public static class ImproveMemoryUsage
+    {
+        public static void ReduceMemoryEx()
+        {
+            System.Runtime.GCSettings.LargeObjectHeapCompactionMode = System.Runtime.GCLargeObjectHeapCompactionMode.CompactOnce;
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
         }
     }
 }

@@ -18,7 +18,6 @@ using OpenAbExtension.GUI.Performance;
 using OpenAbExtension.Linq;
 using OpenAbExtension.Performance;
 using OpenAbExtension.Sys.DataStructure;
-using OpenAbExtension.Sys.Storage;
 
 namespace FindMyFiles.Model.Indexer
 {

@@ -23,7 +23,6 @@ namespace FindMyFiles.Model.Indexer
     using OpenAbExtension.Linq;
     using OpenAbExtension.Performance;
     using OpenAbExtension.Sys.DataStructure;
-    using OpenAbExtension.Sys.Storage;
 
     public class SqliteFileIndex : IFileIndex, System.ComponentModel.INotifyPropertyChanged
     {

@@ -55,17 +55,19 @@ namespace FindMyFiles.View.Converter
         }
 
         /// <summary>
-        /// Clears ExtensionFilter before filling it, so it holds only the current media type's
-        /// pairs, in the same order as the returned list.
+        /// With updateSearchVM, clears ExtensionFilter before filling it, so it holds only the
+        /// current media type's pairs, in the same order as the returned list.
         /// </summary>
-        private static Object UpdateSearchVMAndFilterTypeInformations(Dictionary<string, FileMediaTypeInformation> typeInfoList, FileMediaType fileMediaType)
+        public static Object UpdateSearchVMAndFilterTypeInformations(Dictionary<string, FileMediaTypeInformation> typeInfoList, FileMediaType fileMediaType, bool updateSearchVM = true)
         {
-            var viewModelTypeInformations = App.GetFileSearchViewModel().ExtensionFilter;
-
             List<KeyValuePair<string, FileMediaTypeInformation>> filteredTypeInformations = typeInfoList.Where(p => p.Value.MediaType == fileMediaType).ToList();
 
-            viewModelTypeInformations.Clear();
-            filteredTypeInformations.ForEach(p => { viewModelTypeInformations.Add(p); });
+            if (updateSearchVM)
+            {
+                var viewModelTypeInformations = App.GetFileSearchViewModel().ExtensionFilter;
+                viewModelTypeInformations.Clear();
+                filteredTypeInformations.ForEach(p => { viewModelTypeInformations.Add(p); });
+            }
 
             return filteredTypeInformations;
         }

@@ -51,6 +51,9 @@ namespace FindMyFiles.ViewModel.Commands
             // then stops before touching the order.
             if (token.IsCancellationRequested) return;
 
+            // Each click moves the column to the next state: ascending, descending, unsorted.
+            ((SortAttribute)parameter).IsAscending = NextSortState(((SortAttribute)parameter).IsAscending);
+
             // Each branch removes before adding, so SortingOrder holds an attribute at most once.
             // Example: [Name, Size] with Name chosen becomes [Size, Name], or [Size] if
             // Name.IsAscending is null. The cast throws for a null or non-SortAttribute parameter.

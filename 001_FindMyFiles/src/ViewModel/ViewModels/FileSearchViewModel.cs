@@ -22,7 +22,6 @@ using NorlaVex.FileSystemScanner;
 using FindMyFiles.Helper;
 using FindMyFiles.Model;
 using FindMyFiles.Model.Enums;
-using FindMyFiles.Model.Events;
 using FindMyFiles.Model.Indexer;
 using FindMyFiles.Model.SQLite;
 using FindMyFiles.View.Converter;
@@ -35,7 +34,7 @@ using zNTFS;
 
 namespace FindMyFiles.ViewModel.ViewModels;
 
-public class FileSearchViewModel : BaseViewModel
+public partial class FileSearchViewModel : BaseViewModel
 {
     /// <summary>
     /// Replaced on every search; the previous source is cancelled only while its pass is still
