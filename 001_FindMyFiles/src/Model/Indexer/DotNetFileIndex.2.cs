@@ -52,6 +52,8 @@ namespace FindMyFiles.Model.Indexer
         {
             lock (_fileListLock)
             {
+                DeleteFileList();
+
                 var count = 0;
 
                 var chuncks = CompleteFileList.Batch(100000);
@@ -81,6 +83,8 @@ namespace FindMyFiles.Model.Indexer
         {
             lock (_fileListLock)
             {
+                DeleteFileList();
+
                 var count = 0;
 
                 var chuncks = CompleteFileList.Batch(300000);
@@ -89,15 +93,17 @@ namespace FindMyFiles.Model.Indexer
                 {
                     using (var stream = new MemoryStream())
                     {
-                        using (var zipStream = new GZipStream(stream, CompressionLevel.Fastest))
+                        // The gzip stream is closed first, so its last block and footer are in
+                        // the buffer before it is copied to the file.
+                        using (var zipStream = new GZipStream(stream, CompressionLevel.Fastest, true))
                         {
                             MessagePackSerializer.Serialize(zipStream, enumerable.ToList());
+                        }
 
-                            using (var fileStream2 = new FileStream(_fileCache + count, FileMode.Create))
-                            {
-                                stream.Position = 0;
-                                stream.CopyTo(fileStream2);
-                            }
+                        using (var fileStream2 = new FileStream(_fileCache + count, FileMode.Create))
+                        {
+                            stream.Position = 0;
+                            stream.CopyTo(fileStream2);
                         }
                     }
                     count++;
@@ -256,17 +262,19 @@ namespace FindMyFiles.Model.Indexer
                     {
                         using (var memStream = new MemoryStream())
                         {
-                            using (var lz4Stream = new LZ4Stream(memStream, LZ4StreamMode.Compress, LZ4StreamFlags.None, 1024 * 1024))
+                            // Closing the LZ4 stream writes its last block; the isolated inner stream
+                            // stays open to be copied afterwards.
+                            using (var lz4Stream = new LZ4Stream(memStream, LZ4StreamMode.Compress, LZ4StreamFlags.IsolateInnerStream, 1024 * 1024))
                             {
                                 foreach (var entry in chunk)
                                 {
                                     MessagePackSerializer.Serialize(lz4Stream, entry);
                                 }
-
-                                memStream.Position = 0;
-
-                                memStream.CopyTo(fileStream);
                             }
+
+                            memStream.Position = 0;
+
+                            memStream.CopyTo(fileStream);
                         }
                     }
                     count++;
@@ -279,6 +287,8 @@ namespace FindMyFiles.Model.Indexer
         {
             lock (_fileListLock)
             {
+                DeleteFileList();
+
                 var count = 0;
 
                 var chuncks = CompleteFileList.Batch(200000);
@@ -312,6 +322,8 @@ namespace FindMyFiles.Model.Indexer
         {
             lock (_fileListLock)
             {
+                DeleteFileList();
+
                 var count = 0;
 
                 var chuncks = CompleteFileList.Batch(300000);

@@ -342,16 +342,15 @@ namespace FindMyFiles.Model.Indexer
                     // that replaces Files leaves MruFiles on this unsorted result.
                     this.MruFiles = this.Files;
                 }
-                catch (System.Threading.Tasks.TaskCanceledException)
+                catch (System.OperationCanceledException)
                 {
                     // Marking the run as cancelled makes the finally block leave IsBusy set.
                     cancelled = true;
                 }
                 finally
                 {
-                    // IsBusy is cleared only when not cancelled and setFiles is true; with
-                    // setFiles false it stays true after Filter returns.
-                    if (!cancelled && setFiles)
+                    // IsBusy is cleared whenever the run was not cancelled.
+                    if (!cancelled)
                     {
                         this.IsBusy = false;
                     }

@@ -234,8 +234,7 @@ namespace FindMyFiles.Model.Indexer
         public void Filter(string searchString, System.Threading.CancellationToken cancel, System.Predicate<FileEntry> additionalFilter = null,
             bool setFiles = true)
         {
-            // The extra predicate drops entries where it returns true and is consulted only by the
-            // name-word search.
+            // The extra predicate drops entries where it returns true, in every kind of search.
             if (additionalFilter == null)
             {
                 additionalFilter = p => false;
@@ -273,11 +272,11 @@ namespace FindMyFiles.Model.Indexer
                         if (searchString.Contains("\\"))
                         {
                             this.Files = this.CompleteFileList
-                                .Where(p => regex.IsMatch(p.FullPath)).ToList();
+                                .Where(p => regex.IsMatch(p.FullPath) && !additionalFilter(p)).ToList();
                         }
                         else
                         {
-                            var query = this.CompleteFileList.Where( p => regex.IsMatch(p.Name)).ToList();
+                            var query = this.CompleteFileList.Where( p => regex.IsMatch(p.Name) && !additionalFilter(p)).ToList();
                             this.Files = query;
                         }
                     }
@@ -289,7 +288,7 @@ namespace FindMyFiles.Model.Indexer
                         // Folder search
                         if (searchString.Contains(@"\"))
                         {
-                            var query = this.CompleteFileList.Where(p => p.FullPath.ToLowerInvariant().Contains(searchString)).ToList();
+                            var query = this.CompleteFileList.Where(p => p.FullPath.ToLowerInvariant().Contains(searchString) && !additionalFilter(p)).ToList();
 
                             if (setFiles)
                             {
@@ -335,7 +334,7 @@ namespace FindMyFiles.Model.Indexer
                     // Files leaves MruFiles unsorted.
                     this.MruFiles = this.Files;
                 }
-                catch (System.Threading.Tasks.TaskCanceledException)
+                catch (System.OperationCanceledException)
                 {
                     cancelled = true;
                 }
