@@ -134,7 +134,7 @@ namespace FindMyFiles.Helper
                             }
                             else
                             {
-                                ProcessFileIndex(FATDriveScanner.ScanDrive(drive.ToString().Substring(0, 2)), false);
+                                ProcessFileIndex(FATDriveScanner.ScanDrive(drive.ToString()), false);
                             }                           
                         }
                         else

@@ -30,7 +30,8 @@ public partial class TipFunctionLimitationScreen : UserControl, INotifyPropertyC
     /// </summary>
     private void Instance_LanguageChanged(LanguageMeta newLanguage)
     {
-        OnPropertyChanged("ToolTipText");
+        OnPropertyChanged(nameof(DescriptionText));
+        OnPropertyChanged(nameof(DonationText));
     }
 
     /// <summary>
@@ -148,7 +149,7 @@ public partial class TipFunctionLimitationScreen : UserControl, INotifyPropertyC
         if (dependencyObject is TipFunctionLimitationScreen)
         {
             var ttf = (TipFunctionLimitationScreen) dependencyObject;
-            ttf.OnPropertyChanged("ToolTipText");
+            ttf.OnPropertyChanged(nameof(ttf.DescriptionText));
             ttf.OnPropertyChanged(nameof(ttf.AppInformation));
         }
     }

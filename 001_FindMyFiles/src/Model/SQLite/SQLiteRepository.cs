@@ -545,7 +545,7 @@ namespace FindMyFiles.Model.SQLite
 	            PRIMARY KEY('FileId','FileAttributeId')
             );
             CREATE TABLE IF NOT EXISTS 'GeneralInfo' (
-	            'key'	TEXT,
+	            'key'	TEXT UNIQUE,
 	            'value'	TEXT
             );
             CREATE TABLE IF NOT EXISTS 'Files' (
@@ -659,16 +659,16 @@ namespace FindMyFiles.Model.SQLite
 
         public DateTime GetDateTimeFromTimeISO8601(string SqlDateString)
         {
-            return DateTime.ParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+            return DateTime.ParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture);
         }
         public string GetSqliteDateTime(DateTime date)
         {
             // Used for Timestamp row
-            return date.ToString("yyyy-MM-dd HH:mm:ss");
+            return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
         public string GetDateTimeISO8601(DateTime date)
         {
-            return date.ToString("yyyy-MM-ddTHH:mm:ssK");
+            return date.ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture);
         }
         #endregion
 
@@ -697,7 +697,7 @@ namespace FindMyFiles.Model.SQLite
             data.Attributes = (FileAttributes)(int)(long)array[6];
             var split = FullPath.Split('\\');
             data.Name = split[split.Length - 1];
-            data.Path = FullPath.Replace("\\" + data.Name, "");
+            data.Path = FullPath.Substring(0, Math.Max(FullPath.LastIndexOf('\\'), 0));
             return data;
         }
         private FileEntry ParseFileEntry(SQLiteDataReader sqlite_datareader)
@@ -716,7 +716,7 @@ namespace FindMyFiles.Model.SQLite
             data.Attributes = (FileAttributes)sqlite_datareader.GetInt32(6);
             var split = FullPath.Split('\\');
             data.Name = split[split.Length-1];
-            data.Path = FullPath.Replace("\\" + data.Name, "");
+            data.Path = FullPath.Substring(0, Math.Max(FullPath.LastIndexOf('\\'), 0));
             return data;
         }
         #endregion

@@ -1,5 +1,6 @@
 /*
- * Minimizes the main window, then raises CanExecuteChanged so bound controls re-query CanExecute.
+ * Minimizes the main window, then asks WPF to re-query CanExecute; CanExecuteChanged follows
+ * CommandManager.RequerySuggested, so bound controls are enabled again once the window is restored.
  * CanExecute returns false while the window is minimized.
  */
 using System;
@@ -18,7 +19,7 @@ namespace FindMyFiles.ViewModel.Commands
         {
             Application.Current.MainWindow.WindowState = WindowState.Minimized;
             // It is raised after the state change, so the re-query already sees Minimized.
-            if (CanExecuteChanged != null) CanExecuteChanged(this, EventArgs.Empty);
+            CommandManager.InvalidateRequerySuggested();
         }
 
         public bool CanExecute(object? parameter)
@@ -26,6 +27,10 @@ namespace FindMyFiles.ViewModel.Commands
             return Application.Current.MainWindow.WindowState != WindowState.Minimized;
         }
 
-        public event EventHandler? CanExecuteChanged;
+        public event EventHandler? CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
     }
 }

@@ -280,6 +280,8 @@ public partial class FileSearchViewModel : BaseViewModel
         if (MainWindow.Instance != null)
         {
             var filterSetting = FilterSettingList.Single(c=> (int)c.TabFilterType == MainWindow.Instance.TheTabControl.SelectedIndex);
+            // A copy: each setter below saves the current filters into this tab's entry.
+            filterSetting = new FilterSettings { DateFilterType = filterSetting.DateFilterType, SizeFilterType = filterSetting.SizeFilterType, DriveFilterName = filterSetting.DriveFilterName, DriveFilterType = filterSetting.DriveFilterType };
             DateFilter = filterSetting.DateFilterType;
             SizeFilter = filterSetting.SizeFilterType;
             if (selectedDrive.Contains(filterSetting.DriveFilterName))
@@ -539,7 +541,7 @@ public partial class FileSearchViewModel : BaseViewModel
             var t = Task.Run(()=>_scanner.BackGroundScan(true));
             t.ContinueWith((t) =>
             {
-                if (t.IsCompleted)
+                if (t.IsCompletedSuccessfully)
                 {
                     App.Log?.Info("Initial background scan completed.");
                     Application.Current.Dispatcher.Invoke(() =>
