@@ -232,8 +232,7 @@ namespace FindMyFiles.Model.Indexer
             if (additionalFilter == null)
             {
                 // A null predicate becomes one that excludes nothing; entries are dropped where it
-                // returns true, and only the plain name-word search consults it, not the wildcard
-                // or path searches.
+                // returns true, in every kind of search.
                 additionalFilter = p => false;
             }
 
@@ -272,11 +271,11 @@ namespace FindMyFiles.Model.Indexer
                         // full path.
                         if (searchString.Contains("\\"))
                         {
-                            this.Files = this.CompleteFileList.Where(p => regex.IsMatch(p.FullPath)).ToList();
+                            this.Files = this.CompleteFileList.Where(p => regex.IsMatch(p.FullPath) && !additionalFilter(p)).ToList();
                         }
                         else
                         {
-                            var query = this.CompleteFileList.Where(p => regex.IsMatch(p.Name)).ToList();
+                            var query = this.CompleteFileList.Where(p => regex.IsMatch(p.Name) && !additionalFilter(p)).ToList();
                             this.Files = query;
                         }
                     }
@@ -291,7 +290,7 @@ namespace FindMyFiles.Model.Indexer
                         {
                             // Substring match on the lowercased full path, e.g. \docs\ finds every
                             // entry whose path contains that folder segment.
-                            var query = this.CompleteFileList.Where(p => p.FullPath.ToLowerInvariant().Contains(searchString)).ToList();
+                            var query = this.CompleteFileList.Where(p => p.FullPath.ToLowerInvariant().Contains(searchString) && !additionalFilter(p)).ToList();
 
                             // setFiles only decides whether IsBusy is cleared; Files is assigned
                             // either way, and here busy is cleared before the assignment.
