@@ -114,11 +114,13 @@ namespace FindMyFiles.Model.Indexer
             var searcher = new IndexSearcher(_directory);
             var parser = new QueryParser(Version.LUCENE_30, "name", _analyzer)
             {
-                AllowLeadingWildcard = true
+                AllowLeadingWildcard = true,
+                // Names are indexed with their case, so wildcard terms keep theirs too.
+                LowercaseExpandedTerms = false
             };
             // The wildcard on both sides needs AllowLeadingWildcard; results are capped at
             // 1,000,000 hits.
-            var query = parser.Parse("*" + searchTerm + "*");
+            var query = parser.Parse("*" + QueryParser.Escape(searchTerm) + "*");
             var hits = searcher.Search(query, 1000000).ScoreDocs.ToList();
             List<FileEntry> lstItem = new List<FileEntry>();
             FileEntry item = null;
@@ -128,6 +130,7 @@ namespace FindMyFiles.Model.Indexer
                 item = new FileEntry();
 
                 var doc = searcher.Doc(hits[i].Doc);
+                item.Name = doc.Get("name");
                 
                 lstItem.Add(item);
             }
