@@ -108,8 +108,7 @@ public partial class TipFunctionLimitationScreen : UserControl, INotifyPropertyC
             if (!string.IsNullOrEmpty(text) && Price > 0)
             {
                 var price = DiscountAndUrlHelper.GetOfferPrice(Dialog.Donation, Price);
-                text = string.Format(text, price.ToString("C", new CultureInfo("de-DE")));
-                return text;
+                return string.Format(text, price.ToString("C", new CultureInfo("de-DE")));
             }
             return null;
         }
@@ -146,11 +145,10 @@ public partial class TipFunctionLimitationScreen : UserControl, INotifyPropertyC
     /// </summary>
     private static void AppInformationPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
     {
-        if (dependencyObject is TipFunctionLimitationScreen)
+        if (dependencyObject is TipFunctionLimitationScreen screen)
         {
-            var ttf = (TipFunctionLimitationScreen) dependencyObject;
-            ttf.OnPropertyChanged(nameof(ttf.DescriptionText));
-            ttf.OnPropertyChanged(nameof(ttf.AppInformation));
+            screen.OnPropertyChanged(nameof(screen.DescriptionText));
+            screen.OnPropertyChanged(nameof(screen.AppInformation));
         }
     }
     

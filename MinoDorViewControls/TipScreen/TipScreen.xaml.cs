@@ -27,14 +27,14 @@ public partial class TipScreen : UserControl, INotifyPropertyChanged
         // from outside keep the DataContext they inherit.
         InitializeComponent();
         ((FrameworkElement)Content).DataContext = this;
-        Loaded += uc_loaded;
+        Loaded += TipScreen_OnLoaded;
     }
     
     /// <summary>
     /// TryFindResource searches the element tree. Resources defined on ancestors are reachable only
     /// once the control is placed in the tree, so the text is requested again on Loaded.
     /// </summary>
-    private void uc_loaded(object sender, RoutedEventArgs e)
+    private void TipScreen_OnLoaded(object sender, RoutedEventArgs e)
     {
         OnPropertyChanged(nameof(ToolTipText));
     }
@@ -79,8 +79,7 @@ public partial class TipScreen : UserControl, INotifyPropertyChanged
                     nameAndYear = nameAndYear + " " + AppInformation.Year;
                 var price = DiscountAndUrlHelper.GetOfferPrice(Dialog.Donation, Price);
                 //--Param 1 = AppName, Param2 = Preis
-                text = string.Format(text, nameAndYear, price.ToString("C", new CultureInfo("de-DE")));
-                return text;
+                return string.Format(text, nameAndYear, price.ToString("C", new CultureInfo("de-DE")));
             }
             return null;
         }
@@ -122,11 +121,10 @@ public partial class TipScreen : UserControl, INotifyPropertyChanged
     /// </summary>
     private static void AppInformationPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
     {
-        if (dependencyObject is TipScreen)
+        if (dependencyObject is TipScreen tipScreen)
         {
-            var ttf = (TipScreen) dependencyObject;
-            ttf.OnPropertyChanged(nameof(ttf.ToolTipText));
-            ttf.OnPropertyChanged(nameof(ttf.AppInformation));
+            tipScreen.OnPropertyChanged(nameof(tipScreen.ToolTipText));
+            tipScreen.OnPropertyChanged(nameof(tipScreen.AppInformation));
         }
     }
     
