@@ -56,7 +56,7 @@ namespace NorlaVex
             {
                 return;
             }
-            // Get the length of the FN string (42)
+            // Get the length of the FN string (0x40)
             var fileNameLength = mftEntry[fileOffset + (int)NtfsOffsets.MftAttributeFile.FileNameLength];
             // The name is stored as UTF-16, two bytes per character, starting 66 bytes into the
             // $FILE_NAME body. The whole name must fit in the 1024-byte record before it is
