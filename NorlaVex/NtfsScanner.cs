@@ -52,7 +52,7 @@ namespace NorlaVex
         {
             var fileOffset = offset + (int)ByteOrderConverter.LittleEndianToLong(mftEntry,
                 NtfsOffsets.MftResidentAttributeHeaderOffsets.OffsetToAttribute, offset);
-            if (fileOffset < 0 || fileOffset + 66 > mftEntry.Length)
+            if (fileOffset < 0 || fileOffset + NtfsOffsets.MftAttributeFile.FileName > mftEntry.Length)
             {
                 return;
             }
@@ -61,13 +61,13 @@ namespace NorlaVex
             // The name is stored as UTF-16, two bytes per character, starting 66 bytes into the
             // $FILE_NAME body. The whole name must fit in the 1024-byte record before it is
             // decoded.
-            if (fileOffset + 66 + fileNameLength * 2 > mftEntry.Length)
+            if (fileOffset + NtfsOffsets.MftAttributeFile.FileName + fileNameLength * 2 > mftEntry.Length)
             {
                 return;
             }
 
             // Get the FN string
-            var currentCandidate = System.Text.Encoding.Unicode.GetString(mftEntry, fileOffset + 66, fileNameLength * 2);
+            var currentCandidate = System.Text.Encoding.Unicode.GetString(mftEntry, fileOffset + NtfsOffsets.MftAttributeFile.FileName, fileNameLength * 2);
 
             // A record can carry several $FILE_NAME attributes, such as a short 8.3 name and a
             // long name. The longer candidate normally wins. If the current name is not 8
@@ -226,7 +226,7 @@ namespace NorlaVex
                 var flags = ByteOrderConverter.LittleEndianToLong(mftEntry, NtfsOffsets.Mft.FileType, 0);
                 // Flag 1 marks a record in use and 3 a directory in use. 0 marks a freed record,
                 // so only those are kept when scanning for deleted files.
-                if ((OnlyDeletedFiles == false && (flags == 1 || flags == 3))
+                if ((OnlyDeletedFiles == false && (flags == EntryType.Archive || flags == EntryType.Directory))
                     || (OnlyDeletedFiles && flags == 0))
                 {
                     var recordNumber = (ulong)ByteOrderConverter.LittleEndianToLong(mftEntry,

@@ -130,8 +130,8 @@ namespace NorlaVex.AlternativeScanner
                 {
                     do
                     {
-                        // 0x10 is the directory attribute; everything without it is yielded as a file.
-                        if ((findData.dwFileAttributes & (uint)0x10) != (uint)0x10) //not folder
+                        // Everything without the directory attribute is yielded as a file.
+                        if ((findData.dwFileAttributes & (uint)FileAttributes.Directory) != (uint)FileAttributes.Directory) //not folder
                         {
                             _id++;
                             yield return new FileEntry()
@@ -140,7 +140,7 @@ namespace NorlaVex.AlternativeScanner
                                 Path = directory,
                                 RealSize = ((long)(findData.nFileSizeHigh) << 32) + findData.nFileSizeLow,
                                 Id = (ulong)_id,
-                                FileType = 1,
+                                FileType = FileType.File,
                                 Attributes = (FileAttributes)findData.dwFileAttributes
                             };
                         }
@@ -149,7 +149,7 @@ namespace NorlaVex.AlternativeScanner
                             // "." and ".." are skipped to avoid looping on itself or its parent, and
                             // reparse points (0x400) are skipped so links and junctions are not
                             // followed.
-                            if (findData.cFileName != "." && findData.cFileName != ".." && (findData.dwFileAttributes & (uint)0x400) == 0 && (findData.dwFileAttributes & (uint)0x10) != 0) //not reparse and folder
+                            if (findData.cFileName != "." && findData.cFileName != ".." && (findData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) == 0 && (findData.dwFileAttributes & (uint)FileAttributes.Directory) != 0) //not reparse and folder
                             {
                                 ulong fileSize = 0;
                                 _id++;
@@ -159,7 +159,7 @@ namespace NorlaVex.AlternativeScanner
                                     Path = directory,
                                     RealSize = (long)fileSize,
                                     Id = (ulong)_id,
-                                    FileType = 2,
+                                    FileType = FileType.Directory,
                                     Attributes = (FileAttributes)findData.dwFileAttributes
                                 };
 
