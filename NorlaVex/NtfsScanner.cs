@@ -57,7 +57,7 @@ namespace NorlaVex
                 return;
             }
             // Get the length of the FN string (0x40)
-            var fileNameLength = mftEntry[fileOffset + (int)NtfsOffsets.MftAttributeFile.FileNameLength];
+            var fileNameLength = mftEntry[fileOffset + NtfsOffsets.MftAttributeFile.FileNameLength];
             // The name is stored as UTF-16, two bytes per character, starting 66 bytes into the
             // $FILE_NAME body. The whole name must fit in the 1024-byte record before it is
             // decoded.
@@ -269,18 +269,15 @@ namespace NorlaVex
                     {
                         if (attribute.AttributeType == 0x30)
                         {
-                            var offset = attributeOffset;
-                            AddFileAttributeInformationsToEntry(offset, mftEntry, fileEntry);
+                            AddFileAttributeInformationsToEntry(attributeOffset, mftEntry, fileEntry);
                         }
                         else if (attribute.AttributeType == 0x10)
                         {
-                            var offset = attributeOffset;
-                            AddStandardInformationToEntry(offset, mftEntry, fileEntry);
+                            AddStandardInformationToEntry(attributeOffset, mftEntry, fileEntry);
                         }
                         else if (attribute.AttributeType == 0x80)
                         {
-                            var offset = attributeOffset;
-                            AddDataAttributeInformationsToEntry(offset, mftEntry, bytesPerCluster, fileEntry);
+                            AddDataAttributeInformationsToEntry(attributeOffset, mftEntry, bytesPerCluster, fileEntry);
                             // This skips the offset advance, so every attribute after $DATA is
                             // read at the $DATA offset. Any change here changes which bytes later
                             // $FILE_NAME or $STANDARD_INFORMATION handlers see.

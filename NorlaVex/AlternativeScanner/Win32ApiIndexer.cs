@@ -151,13 +151,12 @@ namespace NorlaVex.AlternativeScanner
                             // followed.
                             if (findData.cFileName != "." && findData.cFileName != ".." && (findData.dwFileAttributes & (uint)FileAttributes.ReparsePoint) == 0 && (findData.dwFileAttributes & (uint)FileAttributes.Directory) != 0) //not reparse and folder
                             {
-                                ulong fileSize = 0;
                                 _id++;
                                 var entry = new FileEntry()
                                 {
                                     Name = findData.cFileName,
                                     Path = directory,
-                                    RealSize = (long)fileSize,
+                                    RealSize = 0,
                                     Id = (ulong)_id,
                                     FileType = FileType.Directory,
                                     Attributes = (FileAttributes)findData.dwFileAttributes

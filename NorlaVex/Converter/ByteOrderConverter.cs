@@ -38,8 +38,7 @@ namespace NorlaVex.Converter
             catch (Exception)
             {
                 //bad time, return invalid timestamp
-                dt = new DateTime(1990, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                return dt;
+                return new DateTime(1990, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             }
             return dt;
         }
