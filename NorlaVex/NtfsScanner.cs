@@ -342,30 +342,30 @@ namespace NorlaVex
         public List<FileEntry> ScanAll(bool includeRemovable = false, bool includeNetworkDrives = false)
         {
             List<FileEntry> fileEntries = new List<FileEntry>();
-            var drivesName = DriveInfo.GetDrives();
-            foreach (var driveName in drivesName)
+            var drives = DriveInfo.GetDrives();
+            foreach (var drive in drives)
             {
                 List<FileEntry> myFileEntries = null;
                 // Any include flag widens the scan to fixed, removable and network drives
                 // together. Without either flag only fixed NTFS drives are scanned.
                 if (includeRemovable | includeNetworkDrives)
                 {
-                    if (driveName.DriveType == DriveType.Fixed
-                        || driveName.DriveType == DriveType.Removable
-                        || driveName.DriveType == DriveType.Network)
+                    if (drive.DriveType == DriveType.Fixed
+                        || drive.DriveType == DriveType.Removable
+                        || drive.DriveType == DriveType.Network)
                     {
-                        if (driveName.IsReady && driveName.DriveFormat == "NTFS")
+                        if (drive.IsReady && drive.DriveFormat == "NTFS")
                         {
-                            myFileEntries = Scan(driveName.Name[0].ToString()).ToList();
+                            myFileEntries = Scan(drive.Name[0].ToString()).ToList();
                             fileEntries.AddRange(myFileEntries);
                         }
                     }
                 }
                 else
                 {
-                    if (driveName.DriveType == DriveType.Fixed && driveName.IsReady && driveName.DriveFormat == "NTFS")
+                    if (drive.DriveType == DriveType.Fixed && drive.IsReady && drive.DriveFormat == "NTFS")
                     {
-                        myFileEntries = Scan(driveName.Name[0].ToString()).ToList();
+                        myFileEntries = Scan(drive.Name[0].ToString()).ToList();
                         fileEntries.AddRange(myFileEntries);
                     }
                 }
