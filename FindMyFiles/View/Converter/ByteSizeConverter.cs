@@ -20,8 +20,7 @@ namespace FindMyFiles.View.Converter
                 len = len / 1024;
             }
 
-            String result = String.Format("{0:0.##} {1}", len, sizes[order]);
-            return result;
+            return String.Format("{0:0.##} {1}", len, sizes[order]);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -17,8 +17,7 @@ namespace FindMyFiles.ViewModel.Commands
         public void Execute(object? commandParameter)
         {
             SettingsDialog noStartDialog = new();
-            Window? ownerWindow = Application.Current.MainWindow;
-            noStartDialog.Owner = ownerWindow;
+            noStartDialog.Owner = Application.Current.MainWindow;
             try
             {
                 _ = noStartDialog.ShowDialog();

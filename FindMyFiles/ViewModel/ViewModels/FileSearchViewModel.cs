@@ -354,12 +354,10 @@ public partial class FileSearchViewModel : BaseViewModel
         UpdateFilterSetting();
         // The token goes both to StartNew, so a pass cancelled before it starts never runs, and as
         // state to FilterFileList, which forwards it to Filter and Sort.
-        Task t = Task.Factory.StartNew((ct) =>
+        _lastTask = Task.Factory.StartNew((ct) =>
         {
             FilterFileList(ct);
-            return;
         }, _cancelTokenSource.Token);
-        _lastTask = t;
         
         App.Settings.FilterSettingList = FilterSettingList;
         App.Settings.Save();
@@ -401,8 +399,7 @@ public partial class FileSearchViewModel : BaseViewModel
     private Predicate<FileEntry> GetFilterPredicate(
         SizeFilter sizeFilter, DateFilter dateFilter, IList<object> extensionFilter)
     {
-        string[] extensions = new string[0];
-        extensions = ConvertExtensionToListString(extensionFilter).ToArray();
+        string[] extensions = ConvertExtensionToListString(extensionFilter).ToArray();
 
         return (p) =>
             GetSizeFilterPredicate(sizeFilter)(p) ||

@@ -33,7 +33,7 @@ namespace FindMyFiles.View.Controls.UserControls
             ListView? parent = null;
             if (item != null)
             {
-                parent = ItemsControl.ItemsControlFromItemContainer((ListViewItem) e.OriginalSource) as ListView; // Find the parent ListView
+                parent = ItemsControl.ItemsControlFromItemContainer(item) as ListView; // Find the parent ListView
             }
 
             if (parent?.SelectedIndex == 0 && ((KeyEventArgs)e).Key == Key.Up)
