@@ -42,12 +42,12 @@ namespace FindMyFiles.ViewModel.ViewModels
                         var existsFile = new NorlaVex.FileSystemScanner.FileEntry() { Name = Path.GetFileName(file.FullPath), Path = Path.GetDirectoryName(file.FullPath) };
                         if (isDirectory)
                         {
-                            existsFile.FileType = 2;
+                            existsFile.FileType = NorlaVex.FileSystemScanner.FileType.Directory;
                             existsFile.Attributes |= FileAttributes.Directory;
                         }
                         else
                         {
-                            existsFile.FileType = 1;
+                            existsFile.FileType = NorlaVex.FileSystemScanner.FileType.File;
                         }
                         FileIndex.RemoveFile(existsFile);                        
                         FileIndex.AddFile(GetFileEntry(file.FullPath));
@@ -64,12 +64,12 @@ namespace FindMyFiles.ViewModel.ViewModels
                         var existsFileWithOldFile = new NorlaVex.FileSystemScanner.FileEntry() { Name = Path.GetFileName((file as RenamedEventArgs).OldFullPath), Path = Path.GetDirectoryName((file as RenamedEventArgs).OldFullPath) };
                         if (isDirectory)
                         {
-                            existsFileWithOldFile.FileType = 2;
+                            existsFileWithOldFile.FileType = NorlaVex.FileSystemScanner.FileType.Directory;
                             existsFileWithOldFile.Attributes |= FileAttributes.Directory;
                         }
                         else
                         {
-                            existsFileWithOldFile.FileType = 1;
+                            existsFileWithOldFile.FileType = NorlaVex.FileSystemScanner.FileType.File;
                         }
                         FileIndex.RemoveFile(existsFileWithOldFile);
                         FileIndex.AddFile(GetFileEntry(file.FullPath));
@@ -130,7 +130,7 @@ namespace FindMyFiles.ViewModel.ViewModels
                         Attributes = fileInfo.Attributes,
                         RealSize = fileInfo.Length,
                         LastAccessTime = fileInfo.LastAccessTime,
-                        FileType = 1,
+                        FileType = NorlaVex.FileSystemScanner.FileType.File,
                     };
                 }
                 catch (Exception)
@@ -154,7 +154,7 @@ namespace FindMyFiles.ViewModel.ViewModels
                         Attributes = directoryInfo.Attributes,
                         RealSize = 0,
                         LastAccessTime = directoryInfo.LastAccessTime,
-                        FileType = 2,
+                        FileType = NorlaVex.FileSystemScanner.FileType.Directory,
                     };
                 }
                 catch (Exception)

@@ -110,7 +110,7 @@ public class SettingsViewModel : SettingsViewModelBase
             // The value is always stored, but registration is tried only for null or for a hotkey
             // with both a key and modifiers. A key without modifiers is saved but not registered,
             // and a failed registration is only logged.
-            if (value == null || (value != null && value.Key != 0 && value.Modifiers != 0))
+            if (value == null || (value != null && value.Key != Key.None && value.Modifiers != ModifierKeys.None))
             {
                 if (!((MainWindow)Application.Current.MainWindow)!.HotkeyHandler.Init(App.Settings.Hotkey))
                 {
