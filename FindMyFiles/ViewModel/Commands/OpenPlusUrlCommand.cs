@@ -19,10 +19,10 @@ namespace FindMyFiles.ViewModel.Commands
 
         public void Execute(object? parameter)
         {
-            var reward = MinoDor.Helper.DiscountAndUrlHelper.GetOfferUrl(MinoDor.AbstractApplication.AppInformation, MinoDor.Model.Pricing.Remote.Enums.Dialog.Upgrade, -1);
-            if (!string.IsNullOrEmpty(reward))
+            var offerUrl = MinoDor.Helper.DiscountAndUrlHelper.GetOfferUrl(MinoDor.AbstractApplication.AppInformation, MinoDor.Model.Pricing.Remote.Enums.Dialog.Upgrade, -1);
+            if (!string.IsNullOrEmpty(offerUrl))
             {
-                AbCommons.Helper.InternetHelper.OpenUrl(reward);
+                AbCommons.Helper.InternetHelper.OpenUrl(offerUrl);
             }
         }
 

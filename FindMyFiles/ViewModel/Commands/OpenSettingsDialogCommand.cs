@@ -16,11 +16,11 @@ namespace FindMyFiles.ViewModel.Commands
 
         public void Execute(object? commandParameter)
         {
-            SettingsDialog noStartDialog = new();
-            noStartDialog.Owner = Application.Current.MainWindow;
+            SettingsDialog settingsDialog = new();
+            settingsDialog.Owner = Application.Current.MainWindow;
             try
             {
-                _ = noStartDialog.ShowDialog();
+                _ = settingsDialog.ShowDialog();
             }
             catch (Exception)
             {

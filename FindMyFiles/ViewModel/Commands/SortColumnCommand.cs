@@ -35,11 +35,11 @@ namespace FindMyFiles.ViewModel.Commands
         {
             Task.Factory.StartNew(() =>
             {
-                SortColumnAsync(parameter);
+                SortColumn(parameter);
             }).RunAsyncMethodAndStartExceptionHandlerOnException();
         }
 
-        private void SortColumnAsync(object? parameter)
+        private void SortColumn(object? parameter)
         {
             FileSearchViewModel vm = MainWindow.FileSearchVM();
             // Cancelling before replacing lets a sort still running from an earlier click stop

@@ -176,7 +176,7 @@ public partial class FileSearchViewModel : BaseViewModel
         LoadFromFilterSettings();
     }
 
-    public bool IsScanning()
+    public bool IsNotScanning()
     {
         // True when there is no scanner yet or when the scanner reports that it is not scanning.
         return _scanner?.IsNotScanning == null || _scanner.IsNotScanning;
@@ -271,7 +271,7 @@ public partial class FileSearchViewModel : BaseViewModel
     /// </summary>
     private void LoadFromFilterSettings()
     {
-        var selectedDrive = App.Settings.DrivesToIndex.Select(c => c.ToString()).ToList();
+        var configuredDrives = App.Settings.DrivesToIndex.Select(c => c.ToString()).ToList();
         if (FilterSettingList.Any() == false)
         {
             InvokePropertyChanged(nameof(SelectedDrive));
@@ -284,7 +284,7 @@ public partial class FileSearchViewModel : BaseViewModel
             filterSetting = new FilterSettings { DateFilterType = filterSetting.DateFilterType, SizeFilterType = filterSetting.SizeFilterType, DriveFilterName = filterSetting.DriveFilterName, DriveFilterType = filterSetting.DriveFilterType };
             DateFilter = filterSetting.DateFilterType;
             SizeFilter = filterSetting.SizeFilterType;
-            if (selectedDrive.Contains(filterSetting.DriveFilterName))
+            if (configuredDrives.Contains(filterSetting.DriveFilterName))
             {
                 SelectedDrive = new DriveFilterViewModel(filterSetting.DriveFilterName, filterSetting.DriveFilterType);
             }
@@ -294,7 +294,7 @@ public partial class FileSearchViewModel : BaseViewModel
             var filterSetting = FilterSettingList.Single(c => c.TabFilterType == App.Settings.StartingTab);
             DateFilter = filterSetting.DateFilterType;
             SizeFilter = filterSetting.SizeFilterType;
-            if (selectedDrive.Contains(filterSetting.DriveFilterName))
+            if (configuredDrives.Contains(filterSetting.DriveFilterName))
             {
                 SelectedDrive = new DriveFilterViewModel(filterSetting.DriveFilterName, filterSetting.DriveFilterType);
             }

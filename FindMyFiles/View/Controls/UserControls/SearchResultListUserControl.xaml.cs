@@ -56,10 +56,10 @@ namespace FindMyFiles.View.Controls.UserControls
 
         private void FocusListViewOnKeyboardDownEvents(object sender, RoutedEventArgs e)
         {
-            EventManager.RegisterClassHandler(typeof(Window), PreviewKeyDownEvent, new RoutedEventHandler(UpKeyDownHandler));
+            EventManager.RegisterClassHandler(typeof(Window), PreviewKeyDownEvent, new RoutedEventHandler(DownKeyHandler));
         }
 
-        private void UpKeyDownHandler(object sender, RoutedEventArgs e)
+        private void DownKeyHandler(object sender, RoutedEventArgs e)
         {
             if (Visibility != Visibility.Visible) return;
             if (!(sender is Windows.MainWindow)) return;
