@@ -9,7 +9,8 @@ using System.Windows.Data;
 namespace FindMyFiles.View.Converter
 {
     /// <summary>
-    /// Displays the predifined counts of extensions. After that. a "+"-sign will be show on the GUI
+    /// Gives the first 4 entries whose name ends with one of the filter's extensions. Beyond them
+    /// a "+" sign is shown on the GUI.
     /// </summary>
     public class TopXElementsConverter : IMultiValueConverter
     {

@@ -1,6 +1,7 @@
 /*
  * Code-behind of the result list. It runs the double-clicked file, hands the selected paths to a
- * shared drag handler on mouse moves, and suppresses the list's context menu. A Window-wide
+ * shared drag handler on mouse moves, and shows the shell menu in place of the list's context
+ * menu (SearchResultListUserControl.ShellContextMenu.cs). A Window-wide
  * PreviewKeyDown class handler, registered on load, selects and focuses the first row when Down is
  * pressed and no row is selected. This pairs with the filter control, which returns Up on the
  * first row to the search box.
@@ -36,7 +37,6 @@ namespace FindMyFiles.View.Controls.UserControls
             InitializeComponent();
         }
 
-        // ### Shell Menu Event Handler ###
         private void GridViewColumnHeaderClickedHandler(object sender, RoutedEventArgs e)
         {
         }
