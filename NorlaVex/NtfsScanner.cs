@@ -235,12 +235,12 @@ namespace NorlaVex
                     var seqVal = (ulong)ByteOrderConverter.LittleEndianToLong(mftEntry,
                         NtfsOffsets.Mft.SequenceValue, 0);
 
-                    var tmpuShort = (ushort)ByteOrderConverter.LittleEndianToLong(mftEntry,
+                    var updateSequenceNumber = (ushort)ByteOrderConverter.LittleEndianToLong(mftEntry,
                         NtfsOffsets.Mft.UpdateSequenceNumber, 0);
-                    var tmpChar = (char)ByteOrderConverter.LittleEndianToLong(mftEntry,
+                    var originalSectorEnd = (char)ByteOrderConverter.LittleEndianToLong(mftEntry,
                         NtfsOffsets.Mft.UpdateSequenceArray, 0);
 
-                    var usaBytes = BitConverter.GetBytes(tmpuShort);
+                    var usaBytes = BitConverter.GetBytes(updateSequenceNumber);
 
                     // Multi-sector transfer fixup: the last two bytes of the first 512-byte sector
                     // hold the update sequence number on disk. When they match, the saved original
@@ -249,9 +249,9 @@ namespace NorlaVex
                     if (mftEntry[510] == usaBytes[0] &&
                         mftEntry[511] == usaBytes[1])
                     {
-                        var tmpCharBytes = BitConverter.GetBytes(tmpChar);
-                        mftEntry[510] = tmpCharBytes[0];
-                        mftEntry[511] = tmpCharBytes[1];
+                        var originalSectorEndBytes = BitConverter.GetBytes(originalSectorEnd);
+                        mftEntry[510] = originalSectorEndBytes[0];
+                        mftEntry[511] = originalSectorEndBytes[1];
                     }
                     // The sequence value goes into the top 16 bits above the 48-bit record number,
                     // the same layout as the parent reference stored in $FILE_NAME. For example
@@ -510,26 +510,26 @@ namespace NorlaVex
 
             foreach (var entry in entries)
             {
-                FileEntry aktFle = entry;
+                FileEntry currentEntry = entry;
                 var pathName = string.Empty;
-                pathName = aktFle.Name;
+                pathName = currentEntry.Name;
 
-                if (aktFle.Name != null && aktFle.Name.Equals("."))
+                if (currentEntry.Name != null && currentEntry.Name.Equals("."))
                 {
                     continue;
                 }
 
                 // Traverse the tree to the root directory.
-                while (lookUpTable.TryGetValue(aktFle.ParentId, out aktFle))
+                while (lookUpTable.TryGetValue(currentEntry.ParentId, out currentEntry))
                 {
                     // Root directory
-                    if (aktFle.Id == aktFle.ParentId)
+                    if (currentEntry.Id == currentEntry.ParentId)
                     {
                         break;
                     }
-                    else if (aktFle.Path != null)
+                    else if (currentEntry.Path != null)
                     {
-                        pathName = aktFle.FullPath + pathName;
+                        pathName = currentEntry.FullPath + pathName;
                         // FullPath starts with the drive prefix, such as "c:\". Cutting the first
                         // 3 characters avoids a doubled prefix when the drive is added again
                         // below.
@@ -538,7 +538,7 @@ namespace NorlaVex
                     }
 
                     // Subdirectory
-                    pathName = aktFle.Name + Path.DirectorySeparatorChar + pathName;
+                    pathName = currentEntry.Name + Path.DirectorySeparatorChar + pathName;
 
                     
                 }
@@ -602,24 +602,24 @@ namespace NorlaVex
 
             foreach (var entry in entries)
             {
-                FileEntry aktFle = entry;
+                FileEntry currentEntry = entry;
                 string pathName = string.Empty;
-                pathName = aktFle.Name;
+                pathName = currentEntry.Name;
                 // Traverse the tree to the root directory.
-                while (lookUpTable.TryGetValue(aktFle.ParentId, out aktFle))
+                while (lookUpTable.TryGetValue(currentEntry.ParentId, out currentEntry))
                 {
                     // Root directory
-                    if (aktFle.Id == aktFle.ParentId)
+                    if (currentEntry.Id == currentEntry.ParentId)
                     {
                         break;
                     }
-                    else if (aktFle.Path != null)
+                    else if (currentEntry.Path != null)
                     {
-                        pathName = Path.Combine(aktFle.Path, aktFle.Name, pathName);
+                        pathName = Path.Combine(currentEntry.Path, currentEntry.Name, pathName);
                         // A Path of length 4 is a root with a doubled separator, such as "c:\\".
                         // Other cached paths have a 3-character drive prefix and a trailing
                         // separator to trim.
-                        if ((aktFle.Path.Length == 4))
+                        if ((currentEntry.Path.Length == 4))
                         {
                             pathName = pathName.Substring(4, pathName.Length - 4);
                         }
@@ -631,9 +631,9 @@ namespace NorlaVex
                     }
 
                     // Subdirectory
-                    if (!string.Empty.Equals(aktFle.Name))
+                    if (!string.Empty.Equals(currentEntry.Name))
                     {
-                        pathName = Path.Combine(aktFle.Name, pathName);
+                        pathName = Path.Combine(currentEntry.Name, pathName);
                     }
                 }
                 pathName = drive + ":\\" + pathName;
