@@ -56,16 +56,16 @@ namespace FindMyFiles.Model.Indexer
 
                 var count = 0;
 
-                var chuncks = CompleteFileList.Batch(100000);
+                var chunks = CompleteFileList.Batch(100000);
 
-                foreach (var enumerable in chuncks)
+                foreach (var chunk in chunks)
                 {
                     using (var stream = new MemoryStream())
                     {
                         // The whole chunk is written as one serialized list. That is the layout
                         // LoadFileListDirect and LoadFileListThroughMemStream read, not the
                         // per-entry layout of LoadFileListIE.
-                        MessagePackSerializer.Serialize(stream, enumerable.ToList());
+                        MessagePackSerializer.Serialize(stream, chunk.ToList());
                         stream.Position = 0;
 
 
@@ -87,9 +87,9 @@ namespace FindMyFiles.Model.Indexer
 
                 var count = 0;
 
-                var chuncks = CompleteFileList.Batch(300000);
+                var chunks = CompleteFileList.Batch(300000);
 
-                foreach (var enumerable in chuncks)
+                foreach (var chunk in chunks)
                 {
                     using (var stream = new MemoryStream())
                     {
@@ -97,7 +97,7 @@ namespace FindMyFiles.Model.Indexer
                         // the buffer before it is copied to the file.
                         using (var zipStream = new GZipStream(stream, CompressionLevel.Fastest, true))
                         {
-                            MessagePackSerializer.Serialize(zipStream, enumerable.ToList());
+                            MessagePackSerializer.Serialize(zipStream, chunk.ToList());
                         }
 
                         using (var fileStream2 = new FileStream(_fileCache + count, FileMode.Create))
@@ -254,9 +254,9 @@ namespace FindMyFiles.Model.Indexer
 
                 var count = 0;
 
-                var chuncks = CompleteFileList.Batch(200000);
+                var chunks = CompleteFileList.Batch(200000);
 
-                foreach (var chunk in chuncks)
+                foreach (var chunk in chunks)
                 {
                     using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                     {
@@ -291,9 +291,9 @@ namespace FindMyFiles.Model.Indexer
 
                 var count = 0;
 
-                var chuncks = CompleteFileList.Batch(200000);
+                var chunks = CompleteFileList.Batch(200000);
 
-                foreach (var chunk in chuncks)
+                foreach (var chunk in chunks)
                 {
                     using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                     {
@@ -326,14 +326,14 @@ namespace FindMyFiles.Model.Indexer
 
                 var count = 0;
 
-                var chuncks = CompleteFileList.Batch(300000);
+                var chunks = CompleteFileList.Batch(300000);
 
-                foreach (var enumerable in chuncks)
+                foreach (var chunk in chunks)
                 {
                     using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                     {
                         // One serialized list per chunk file, the layout LoadFileListDirect reads.
-                        MessagePackSerializer.Serialize(fileStream, enumerable.ToList());
+                        MessagePackSerializer.Serialize(fileStream, chunk.ToList());
                     }
                     count++;
                 }

@@ -201,7 +201,7 @@ namespace FindMyFiles.Model.Indexer
                 files = files.OrderByDescending(p => p.ModificationTime).ToList(NorlaVex.NtfsScanner.MinCapacity);
                 // The hash list is built on a worker thread while Files and MruFiles raise their
                 // change events here, so both overlap; each uses the same sorted list.
-                var tmpTask = Task.Factory.StartNew(() =>
+                var completeListTask = Task.Factory.StartNew(() =>
                 {
                     return this.CompleteFileList = new LinkedHashList<FileEntry>(files, new FileEntryEqualityComparer(), false);
                 });
@@ -210,7 +210,7 @@ namespace FindMyFiles.Model.Indexer
                 // Waiting guarantees CompleteFileList has been replaced before Init returns, so a
                 // following Filter searches the new entries; a failure inside the task surfaces
                 // here as AggregateException.
-                tmpTask.Wait();
+                completeListTask.Wait();
             }
             catch (AggregateException e)
             {
@@ -458,7 +458,7 @@ namespace FindMyFiles.Model.Indexer
                 this.IsBusy = true;
                 var cancelled = false;
 
-                List<FileEntry> suffledList = null;
+                List<FileEntry> sortedList = null;
                 OrderedParallelQuery<FileEntry> sortedEnum = null;
                 try
                 {
@@ -509,12 +509,12 @@ namespace FindMyFiles.Model.Indexer
                     // throw, which PLINQ may deliver as OperationCanceledException or
                     // AggregateException, both caught below. With no sort attributes sortedEnum
                     // stays null and Files is kept.
-                    suffledList = sortedEnum?.ToList();
+                    sortedList = sortedEnum?.ToList();
                     // Files is replaced only by a run that finished uncancelled; a cancel after
                     // ToList discards the sorted copy.
                     if (sortingOrder.Count > 0 && !cancelToken.IsCancellationRequested && sortedEnum != null)
                     {
-                        this.Files = suffledList;
+                        this.Files = sortedList;
                     }
                 }
                 catch (OperationCanceledException)

@@ -26,7 +26,7 @@ namespace FindMyFiles.Model.Indexer
 
     public class SqliteFileIndex : IFileIndex, System.ComponentModel.INotifyPropertyChanged
     {
-        private ISQLiteRepository _sqliteRepositry;
+        private ISQLiteRepository _sqliteRepository;
 
         /// <summary>
         /// Holds every entry, with FullPath as the equality and hash key through
@@ -121,7 +121,7 @@ namespace FindMyFiles.Model.Indexer
         /// </summary>
         public SqliteFileIndex(ISQLiteRepository sqliteRepository)
         {
-            this._sqliteRepositry = sqliteRepository;
+            this._sqliteRepository = sqliteRepository;
             this.Files = new List<FileEntry>();
             this.MruFiles = new List<FileEntry>();
             this.IsBusy = false;
@@ -141,7 +141,7 @@ namespace FindMyFiles.Model.Indexer
             lock (this._fileListLock)
             {
                 this.CompleteFileList.AddFirst(entry);
-                this._sqliteRepositry.AddFileEntry(entry);
+                this._sqliteRepository.AddFileEntry(entry);
             }
         }
 
@@ -157,7 +157,7 @@ namespace FindMyFiles.Model.Indexer
                 // Removed from memory first, then from the repository under the same lock; Files
                 // keeps the entry until the next Filter.
                 this.CompleteFileList.Remove(entry);
-                this._sqliteRepositry.DeleteFileEntry(entry);
+                this._sqliteRepository.DeleteFileEntry(entry);
             }
         }
 
@@ -182,7 +182,7 @@ namespace FindMyFiles.Model.Indexer
             // after the list update, outside the lock.
             if(!isInit)
             {
-                this._sqliteRepositry.AddFileEntries(entries);
+                this._sqliteRepository.AddFileEntries(entries);
             }
         }
 
@@ -355,7 +355,7 @@ namespace FindMyFiles.Model.Indexer
             // Names are looked up in the repository, not in CompleteFileList, so an entry kept
             // only in memory is found only if the repository also has it; a blank or whitespace
             // name returns an empty list without querying.
-            return new List<FileEntry>(this._sqliteRepositry.GetFileEntriesByNames(new List<string> { fileName }));
+            return new List<FileEntry>(this._sqliteRepository.GetFileEntriesByNames(new List<string> { fileName }));
         }
 
         public void Init(List<FileEntry> files)
@@ -379,7 +379,7 @@ namespace FindMyFiles.Model.Indexer
                 this.IsBusy = true;
                 var cancelled = false;
 
-                List<FileEntry> suffledList = null;
+                List<FileEntry> sortedList = null;
                 OrderedParallelQuery<FileEntry> sortedEnum = null;
                 try
                 {
@@ -431,11 +431,11 @@ namespace FindMyFiles.Model.Indexer
                     // FileEntryAttribute, surfacing as OperationCanceledException or
                     // AggregateException, both caught below. No attributes leave sortedEnum null
                     // and Files unchanged.
-                    suffledList = sortedEnum?.ToList();
+                    sortedList = sortedEnum?.ToList();
                     // A cancel after ToList discards the sorted copy and keeps the previous Files.
                     if (sortingOrder.Count > 0 && !cancelToken.IsCancellationRequested && sortedEnum != null)
                     {
-                        this.Files = suffledList;
+                        this.Files = sortedList;
                     }
                 }
                 catch (OperationCanceledException)

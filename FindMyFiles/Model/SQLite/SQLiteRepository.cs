@@ -66,7 +66,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void AddFileEntries(IList<FileEntry> fileEntries)
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 var startTime = DateTime.Now;
                 SQLiteConnection conn = null;
@@ -161,7 +161,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void DeleteFileEntries(IList<FileEntry> fileEntries)
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 SQLiteConnection conn = null;
                 SQLiteCommand sqlite_cmd = null;
@@ -209,7 +209,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void DeleteFileEntry(int fileEntryId)
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 SQLiteConnection conn = null;
                 try
@@ -239,7 +239,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void DeleteFileEntriesByDriveName(string driveName)
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 SQLiteConnection conn = null;
                 try
@@ -460,7 +460,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void RemoveDrive(string driveName)
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 SQLiteConnection conn = null;
                 try
@@ -490,7 +490,7 @@ namespace FindMyFiles.Model.SQLite
 
         public void RemoveNonExistent()
         {
-            lock (fileOprationsLock)
+            lock (fileOperationsLock)
             {
                 SQLiteConnection conn = null;
                 try
@@ -722,6 +722,6 @@ namespace FindMyFiles.Model.SQLite
         #endregion
 
 
-        static private readonly object fileOprationsLock = new object();
+        static private readonly object fileOperationsLock = new object();
     }
 }
