@@ -11,7 +11,7 @@ namespace FindMyFiles.Helper
     {
         public static readonly CloseApplicationCommand CloseApplication = new CloseApplicationCommand();
         public static readonly ShowApplicationCommand ShowApplication = new ShowApplicationCommand();
-        public static readonly MinimizeApplicationCommand MinimzeApplication = new MinimizeApplicationCommand();
+        public static readonly MinimizeApplicationCommand MinimizeApplication = new MinimizeApplicationCommand();
         public static readonly ToggleApplicationSizeCommand ToggleApplication = new ToggleApplicationSizeCommand();
     }
 }
