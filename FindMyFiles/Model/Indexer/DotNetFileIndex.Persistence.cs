@@ -69,9 +69,9 @@ namespace FindMyFiles.Model.Indexer
                         stream.Position = 0;
 
 
-                        using (var fileStream2 = new FileStream(_fileCache + count, FileMode.Create))
+                        using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                         {
-                            stream.CopyTo(fileStream2);
+                            stream.CopyTo(fileStream);
                         }
                     }
                     count++;
@@ -100,10 +100,10 @@ namespace FindMyFiles.Model.Indexer
                             MessagePackSerializer.Serialize(zipStream, chunk.ToList());
                         }
 
-                        using (var fileStream2 = new FileStream(_fileCache + count, FileMode.Create))
+                        using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                         {
                             stream.Position = 0;
-                            stream.CopyTo(fileStream2);
+                            stream.CopyTo(fileStream);
                         }
                     }
                     count++;
@@ -134,14 +134,12 @@ namespace FindMyFiles.Model.Indexer
                     using (FileStream fileStream = new FileStream(_fileCache + count, FileMode.Open))
                     {
 
-                        FileStream gs = fileStream;
-
-                        gs.Position = 0;
-                        while (gs.Position < gs.Length)
+                        fileStream.Position = 0;
+                        while (fileStream.Position < fileStream.Length)
                         {
                             // Passing readStrict as true makes the call consume only the bytes of
                             // one entry, so Position lands on the start of the next one.
-                            yield return MessagePackSerializer.Deserialize<FileSystemScanner.FileEntry>(gs, true);
+                            yield return MessagePackSerializer.Deserialize<FileSystemScanner.FileEntry>(fileStream, true);
                         }
 
                     }
@@ -176,11 +174,11 @@ namespace FindMyFiles.Model.Indexer
                             fileStream.CopyTo(memStream);
                             memStream.Position = 0;
 
-                            using (var gs = new LZ4Stream(memStream, LZ4StreamMode.Decompress, LZ4StreamFlags.None, 1024 * 1024))
+                            using (var lz4Stream = new LZ4Stream(memStream, LZ4StreamMode.Decompress, LZ4StreamFlags.None, 1024 * 1024))
                             {
                                 using (var ms = new MemoryStream())
                                 {
-                                    gs.CopyTo(ms);
+                                    lz4Stream.CopyTo(ms);
                                     byteArray = ms.ToArray();
 
                                     ms.Position = 0;
@@ -231,13 +229,11 @@ namespace FindMyFiles.Model.Indexer
                 {
                     using (var fileStream = new FileStream(_fileCache + count, FileMode.Create))
                     {
-                        FileStream fs = fileStream;
-
                         foreach (var entry in chunk)
                         {
                             // Entries are written one after another with no list header, and
                             // LoadFileListIE reads this layout back entry by entry.
-                            MessagePackSerializer.Serialize(fs, entry);
+                            MessagePackSerializer.Serialize(fileStream, entry);
                         }
                     }
                     count++;
@@ -299,16 +295,14 @@ namespace FindMyFiles.Model.Indexer
                     {
                         using (var memStream = new MemoryStream())
                         {
-                            MemoryStream ms = memStream;
-
                             foreach (var entry in chunk)
                             {
-                                MessagePackSerializer.Serialize(ms, entry);
+                                MessagePackSerializer.Serialize(memStream, entry);
                             }
 
-                            ms.Position = 0;
+                            memStream.Position = 0;
 
-                            ms.CopyTo(fileStream);
+                            memStream.CopyTo(fileStream);
                         }
                     }
 
@@ -350,10 +344,9 @@ namespace FindMyFiles.Model.Indexer
 
                 while (File.Exists(_fileCache + count))
                 {
-                    using (FileStream fileStream2 = new FileStream(_fileCache + count, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(_fileCache + count, FileMode.Open))
                     {
-                        FileStream fs2 = fileStream2;
-                        entries.AddRange(MessagePackSerializer.Deserialize<List<FileSystemScanner.FileEntry>>(fs2));
+                        entries.AddRange(MessagePackSerializer.Deserialize<List<FileSystemScanner.FileEntry>>(fileStream));
                     }
                     count++;
                 }
@@ -379,8 +372,7 @@ namespace FindMyFiles.Model.Indexer
 
                             fileStream.CopyTo(memStream);
                             memStream.Position = 0;
-                            MemoryStream fs2 = memStream;
-                            entries.AddRange(MessagePackSerializer.Deserialize<List<FileSystemScanner.FileEntry>>(fs2));
+                            entries.AddRange(MessagePackSerializer.Deserialize<List<FileSystemScanner.FileEntry>>(memStream));
                         }
                     }
                     count++;

@@ -276,8 +276,7 @@ namespace FindMyFiles.Model.Indexer
                         }
                         else
                         {
-                            var query = this.CompleteFileList.Where( p => regex.IsMatch(p.Name) && !additionalFilter(p)).ToList();
-                            this.Files = query;
+                            this.Files = this.CompleteFileList.Where( p => regex.IsMatch(p.Name) && !additionalFilter(p)).ToList();
                         }
                     }
                     else
