@@ -32,8 +32,7 @@ namespace FindMyFiles.Helper
                 {
                     var info = new FileInfo(file);
                     // Path holds the containing folder, not the full file path, and AllocatedSize
-                    // is set to the same length as RealSize; Name is assigned after construction
-                    // through the zNTFS.MFTFile cast.
+                    // is set to the same length as RealSize; Name is assigned after construction.
                     var entry = new FileEntry
                     {
                         Path = info.DirectoryName,
@@ -45,7 +44,7 @@ namespace FindMyFiles.Helper
                         AllocatedSize = info.Length,
                         FileType = EntryType.Archive
                     };
-                    ((zNTFS.MFTFile)entry).Name = info.Name;
+                    entry.Name = info.Name;
                     results.Add(entry);
                 }
             }

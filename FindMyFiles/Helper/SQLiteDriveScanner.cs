@@ -80,8 +80,8 @@ namespace FindMyFiles.Helper
             // Keeps only Archive or Directory entries whose name does not start with "honey." and
             // is not a listed system name; the result list is preallocated for
             // NtfsScanner.MinCapacity entries per drive to index.
-            entries = entries.Where(p => !((zNTFS.MFTFile)p).Name.StartsWith("honey.") && (p.FileType == EntryType.Archive || p.FileType == EntryType.Directory) &&
-                                          !systemFiles.Contains(((zNTFS.MFTFile)p).Name.ToLowerInvariant())).ToList(NtfsScanner.MinCapacity * App.Settings.DrivesToIndex.Count);
+            entries = entries.Where(p => !p.Name.StartsWith("honey.") && (p.FileType == EntryType.Archive || p.FileType == EntryType.Directory) &&
+                                          !systemFiles.Contains(p.Name.ToLowerInvariant())).ToList(NtfsScanner.MinCapacity * App.Settings.DrivesToIndex.Count);
 
             _fileIndex.AddFiles(entries, isInit);
 

@@ -2,7 +2,6 @@ using NorlaVex.FileSystemScanner;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using zNTFS;
 
 namespace FindMyFiles.Model
 {
@@ -28,7 +27,7 @@ namespace FindMyFiles.Model
                 }
                 else
                 {
-                    files = files.Where(p => regex.IsMatch(((MFTFile)p).Name)).ToList();
+                    files = files.Where(p => regex.IsMatch(p.Name)).ToList();
                 }
             }                
             // If the user typed backslash, the searchFullPath will be used
@@ -38,8 +37,7 @@ namespace FindMyFiles.Model
             }
             else
             {
-                // Every entry must be an MFTFile; the name match casts to it.
-                files = files.Where(p => ((MFTFile)p).Name.Contains(searchString)).ToList();
+                files = files.Where(p => p.Name.Contains(searchString)).ToList();
             }
 
             return files;
