@@ -18,14 +18,14 @@ namespace FindMyFiles.Model.Shortcut
         public void CreateShortcut(Hotkey hotkey)
         {
             // If no shortcut file is indexed, nothing is written.
-            var entry = App.GetFileSearchViewModel().FileIndex.GetFileEntry("FindMyFilesSmall.lnk");
-            if (entry == null || entry.Count == 0)
+            var shortcutEntries = App.GetFileSearchViewModel().FileIndex.GetFileEntry("FindMyFilesSmall.lnk");
+            if (shortcutEntries == null || shortcutEntries.Count == 0)
             {
                 return;
             }
 
             // Paths containing "recent" in any case are skipped. The first other match is edited.
-            var entries = entry.Where(p => !p.Path.ToLowerInvariant().Contains("recent"));
+            var entries = shortcutEntries.Where(p => !p.Path.ToLowerInvariant().Contains("recent"));
             var smallestVersion = entries.FirstOrDefault();
             if (smallestVersion == null)
             {
