@@ -17,7 +17,8 @@ namespace FindMyFiles.Model
         {
             var settings = BaseSettings.Load<AppSettings>(filePath);
 
-            // The new defined value shall be replaced
+            // The serializer adds the stored drives after the default C:\ entry, so that
+            // default is dropped when drives were loaded
             if (settings != null && settings.DrivesToIndex.Count > 1)
             {
                 settings.DrivesToIndex.RemoveAt(0);

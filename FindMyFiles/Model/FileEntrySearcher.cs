@@ -30,7 +30,7 @@ namespace FindMyFiles.Model
                     files = files.Where(p => regex.IsMatch(p.Name)).ToList();
                 }
             }                
-            // If the user typed backslash, the searchFullPath will be used
+            // If the user typed backslash, the full path is searched
             else if (searchString.Contains("\\"))
             {
                 files = files.Where(p => p.FullPath.Contains(searchString)).ToList();

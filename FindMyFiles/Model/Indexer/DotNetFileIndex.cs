@@ -117,7 +117,7 @@ namespace FindMyFiles.Model.Indexer
 
         /// <summary>The set field.</summary>
         /// <param name="field">The field.</param>
-        /// <param name="value">The counter.</param>
+        /// <param name="value">The new value.</param>
         /// <param name="propertyName">The property name.</param>
         /// <typeparam name="T">Parameter.</typeparam>
         /// <returns>The <see cref="bool"/>.</returns>
@@ -255,8 +255,7 @@ namespace FindMyFiles.Model.Indexer
                     // This happens while indexing when the user searches
                     if (this.CompleteFileList == null)
                     {
-                        // Files stays unchanged here; the finally block still clears IsBusy when
-                        // setFiles is true.
+                        // Files stays unchanged here; the finally block still clears IsBusy.
                         return;
                     }
 
@@ -291,8 +290,9 @@ namespace FindMyFiles.Model.Indexer
                             // entry whose path contains that folder segment.
                             var query = this.CompleteFileList.Where(p => p.FullPath.ToLowerInvariant().Contains(searchString) && !additionalFilter(p)).ToList();
 
-                            // setFiles only decides whether IsBusy is cleared; Files is assigned
-                            // either way, and here busy is cleared before the assignment.
+                            // setFiles only decides whether IsBusy is cleared before the
+                            // assignment; Files is assigned either way, and the finally block
+                            // clears IsBusy afterwards.
                             if (setFiles)
                             {
                                 this.IsBusy = false;
@@ -436,7 +436,7 @@ namespace FindMyFiles.Model.Indexer
         /// <returns>The <see cref="string"/>.</returns>
         private string WildcardToRegex(string pattern)
         {
-            // This replaces * as 1+ chars and ? as 1 char and \b as a word boundary
+            // This replaces * as 0+ chars and ? as 1 char and \b as a word boundary
             var result = System.Text.RegularExpressions.Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".");
             // Regex.Escape first turns * and ? into \* and \?, which the replacements turn into .*
             // and . while other characters stay escaped; e.g. a?c becomes \b(?>a.c)\b and matches

@@ -191,7 +191,7 @@ namespace FindMyFiles.Model.Indexer
         /// <returns>The <see cref="string"/>.</returns>
         private string WildcardToRegex(string pattern)
         {
-            // This replaces * as 1+ chars and ? as 1 char and \b as a word boundary
+            // This replaces * as 0+ chars and ? as 1 char and \b as a word boundary
             var result = Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".");
             // Same translation as in DotNetFileIndex, e.g. ?.log becomes \b(?>.\.log)\b and
             // matches a.log.
