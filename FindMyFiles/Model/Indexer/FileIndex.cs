@@ -47,13 +47,13 @@ namespace FindMyFiles.Model.Indexer
             // create=true starts an empty index; LIMITED caps each field at 10,000 terms.
             _writer = new IndexWriter(_directory, _analyzer, true, IndexWriter.MaxFieldLength.LIMITED);
         }
-        public void Add(FileEntry parameter)
+        public void Add(FileEntry entry)
         {
-            _itemsToAdd.Add(parameter);
+            _itemsToAdd.Add(entry);
         }
-        public void AddRange(IEnumerable<FileEntry> parameter)
+        public void AddRange(IEnumerable<FileEntry> entries)
         {
-            _itemsToAdd.AddRange(parameter);
+            _itemsToAdd.AddRange(entries);
         }
         public void UpdateIndex()
         {
