@@ -3,7 +3,6 @@ using System;
 using System.Threading;
 using System.Windows.Input;
 using NorlaVex.FileSystemScanner;
-using zNTFS;
 
 namespace FindMyFiles.ViewModel.Commands
 {
@@ -18,7 +17,7 @@ namespace FindMyFiles.ViewModel.Commands
             switch (attribute)
             {
                 case SortableAttribute.Name:
-                    return ((MFTFile)entry).Name;
+                    return entry.Name;
                 case SortableAttribute.Path:
                     return entry.FullPath;
                 case SortableAttribute.Modified:
@@ -26,7 +25,7 @@ namespace FindMyFiles.ViewModel.Commands
                 case SortableAttribute.Size:
                     return entry.AllocatedSize;
                 case SortableAttribute.Extension:
-                    return System.IO.Path.GetExtension(((MFTFile)entry).Name);
+                    return System.IO.Path.GetExtension(entry.Name);
                 default:
                     return null;
             }

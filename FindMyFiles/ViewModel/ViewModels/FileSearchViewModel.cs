@@ -30,7 +30,6 @@ using OpenAbExtension.Linq;
 using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
-using zNTFS;
 
 namespace FindMyFiles.ViewModel.ViewModels;
 
@@ -438,8 +437,7 @@ public partial class FileSearchViewModel : BaseViewModel
 
     /// <summary>
     /// With no extensions nothing is rejected. Otherwise an entry is rejected unless its lowercased
-    /// extension, dot included, is in the list, so Report.PDF is looked up as .pdf. Entries must be
-    /// MFTFile for the cast to succeed.
+    /// extension, dot included, is in the list, so Report.PDF is looked up as .pdf.
     /// </summary>
     private Predicate<FileEntry> GetExtensionFilter(IList<string> extensions)
     {
@@ -449,7 +447,7 @@ public partial class FileSearchViewModel : BaseViewModel
         }
 
         return (p) =>
-            !(extensions.Contains(Path.GetExtension(((MFTFile)p).Name).ToLowerInvariant()));
+            !(extensions.Contains(Path.GetExtension(p.Name).ToLowerInvariant()));
     }
 
     /// <summary>
