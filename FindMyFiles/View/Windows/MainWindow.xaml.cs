@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using FindMyFiles.Helper;
+using FindMyFiles.Model.Enums;
 using FindMyFiles.ViewModel.ViewModels;
 using OpenAbExtension.Sys.Input;
 
@@ -42,7 +43,7 @@ namespace FindMyFiles.View.Windows
         {
             if (e.Source == TheTabControl)
             {
-                FileSearchVM().TabChangedCommand.Execute(null);
+                FileSearchVM().TabChangedCommand.Execute((DocumentType)TheTabControl.SelectedIndex);
             }
         }
 

@@ -27,6 +27,7 @@ using FindMyFiles.Model.SQLite;
 using FindMyFiles.View.Converter;
 using FindMyFiles.View.Windows;
 using OpenAbExtension.Linq;
+using OpenAbExtension.Sys.IO;
 using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
@@ -170,9 +171,16 @@ public partial class FileSearchViewModel : BaseViewModel
         Init();
     }
 
-    private void TabChanged(object obj)
+    /// <summary>
+    /// Takes the selected tab's DocumentType: its media type's extensions become the extension
+    /// filter (none for Overview and All), the tab's stored date, size and drive follow, and the
+    /// search runs again.
+    /// </summary>
+    private void TabChanged(object documentType)
     {
+        new MediaTypeFilterMultiConverter().Convert(new[] { documentType, FileMediaTypeInformation.Informations }, null, null, null);
         LoadFromFilterSettings();
+        SearchFilterChanged();
     }
 
     public bool IsNotScanning()
@@ -499,10 +507,18 @@ public partial class FileSearchViewModel : BaseViewModel
     /// media type information is refreshed and the first tab selected on the UI thread, and a
     /// background scan then starts without being awaited. An empty result instead runs the
     /// background scan with true and blocks this worker until it ends, doing the same UI refresh in
-    /// a continuation.
+    /// a continuation. Either way, the file watcher of the previous call is released first and a
+    /// new one then watches the drives to index.
     /// </summary>
     private void CreateFileList()
     {
+        // The old watcher is unsubscribed before it is disposed, so no late events reach the
+        // index while it is rebuilt.
+        if (_fileWatcher != null)
+        {
+            _fileWatcher.ChangesCollected -= ChangesCollectedSingle;
+            _fileWatcher.Dispose();
+        }
         _scanner.SetIsIndexing(true);
         var res = _scanner.ScanAll(false, true);
         if (res.Count > 0)
@@ -559,6 +575,13 @@ public partial class FileSearchViewModel : BaseViewModel
             // Waits only for the scan task, not for its continuation.
             t.Wait();
         }
+
+        // The watcher starts only once the index holds the stored entries, so change events never
+        // reach an index that is still being built.
+        _fileWatcher = new FileWatcher();
+        var driveStrings = App.Settings.DrivesToIndex.Select(p => p.ToString()).ToArray();
+        _fileWatcher.ChangesCollected += ChangesCollectedSingle;
+        _fileWatcher.Monitor(driveStrings);
     }
 
     /// <summary>
